@@ -1,0 +1,608 @@
+using System;
+using System.ServiceModel;       
+using System.Runtime.InteropServices;	
+using KactusDiscovery;
+
+namespace KNmMauseBD
+{
+    /// <summary>
+    /// COM entry point that forwards provider, login and utility calls to the WCF service. The
+    /// service contract requires a session, so a new channel also needs a new login, which
+    /// InicializaServer performs.
+    /// </summary>
+    [ComVisible(true)]
+    [Guid("6F1834C3-5998-46EA-8ADA-D3878E79B7A0")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ProgId("KNmMauseBD.KNmMause")]
+    public class KNmMause : KNmMauseBD.IKNmMause, Midas.IAppServer, IDisposable
+    {
+        private ServiceReference.IKNmMauseWCF com;
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+
+        /// <summary>
+        /// The user-facing text used when a communication failure or timeout ends the session and
+        /// the user must log in again.
+        /// </summary>
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        public KNmMause()
+        {
+                
+        }
+
+        /// <summary>
+        /// Rebuilds the channel from the address values last given to Set_Appserver and replays the
+        /// last ProgramLogin input. Set_Appserver and ProgramLogin must both have been called
+        /// before, or this runs with null values. A login that returns anything but 0 is raised as
+        /// a COMException carrying the service's error text.
+        /// </summary>
+        private void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
+            {
+                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+            }
+        }
+
+
+
+        #region Members of Midas.IAppServer
+
+        /// <summary>
+        /// Forwards the update. A communication failure or a timeout causes one reconnect, a new
+        /// login and a single retry.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object val;
+            try
+            {
+                val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null result is returned as DBNull, which COM receives as a Null variant rather
+                // than an empty object.
+                if (val == null)
+                    return DBNull.Value;
+
+                return val;
+
+            }
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (val == null)
+                    return DBNull.Value;
+
+                return val;
+            }
+            catch (TimeoutException te)
+            {
+                InicializaServer();
+                val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (val == null)
+                    return DBNull.Value;
+
+                return val;
+            }            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+            
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {            
+            // The contract needs a non-null command text and an object[] for Params. A DBNull
+            // becomes "" and is then wrapped, so DBNull gives [""] and a scalar 5 gives [5]. An
+            // array passed in is sent as it is.
+            if (CommandText == null) CommandText = "";
+            if (Params is DBNull) Params = "";
+
+            object[] Params_local;
+            if ( (Params is object[]) && !(Params is DBNull))
+            {
+                Params_local = (object[])Params;
+            }
+            else
+            {
+                Params_local = new object[1] ;
+                Params_local[0] = Params;
+            }
+
+            object val;
+            
+            try
+            {
+                val = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_local, ref OwnerData);
+                // The caller's Params always comes back as "", never as the array the service may
+                // have changed.
+                Params = "";
+                return val;
+                
+            }            
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                val = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_local, ref OwnerData);
+                Params = "";
+                return val;                
+            }
+            catch (TimeoutException te)
+            {
+                InicializaServer();
+                val = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_local, ref OwnerData);
+                Params="";
+                return val;
+            }            
+            catch (Exception e)
+            {                
+                throw new COMException(e.GetType().FullName + e.Message);
+            }            
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] Data_local;
+            
+            // Any value other than DBNull must already be an object[]. This cast runs before the
+            // try, so a failed cast is not converted into a COMException. DBNull is sent as [""].
+            if (!(Data is DBNull))
+            {
+                Data_local = (object[])Data;
+            }
+            else
+            {
+                Data_local = new object[1];
+                Data_local[0] = "";
+            }
+
+            try
+            {
+                return com.AS_DataRequest(ProviderName, Data_local);
+            }            
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                return com.AS_DataRequest(ProviderName, Data_local);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + Message);
+            }
+                    
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + Message);
+            }
+            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + Message);
+            }            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + Message);
+            }            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }            
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                throw new COMException(ce.Message);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + Message);
+            }                        
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+        #endregion
+
+        #region "Members of IKNmMause"
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The input is stored before the call so that InicializaServer can log in again
+                // with the same data after a reconnect.
+                g_data_in = p_data_in;
+                object[] localIn = (object[])p_data_in;
+
+                object[] localOut;
+
+                int val = com.ProgramLogin(localIn, out localOut, out p_txtError);
+                p_data_out = localOut;
+
+                return val;
+            }
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                if (((IClientChannel)com).State != CommunicationState.Opened)
+                    throw new COMException(ce.Message);
+                else
+                    throw new COMException(ce.Message);
+            }
+            catch (TimeoutException teFault)
+            {
+                p_data_out = 0;
+                p_txtError = teFault.Message;
+                return 0;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] localIn;
+            // DBNull is sent as [""]. Any other value must be an object[].
+            if (pDataIN is DBNull)
+            {
+                localIn = new object[1];
+                localIn[0] = "";
+            }
+            else
+                localIn = (object[])pDataIN;
+
+
+            try
+            {
+                object[] localOut;
+
+                int val = com.Generic(localIn, out localOut);
+                pDataOUT = localOut;
+                return val;
+            }            
+            catch (FaultException foo)
+            {
+                throw new COMException(foo.Message);
+            }            
+            catch (CommunicationException cFault)
+            {
+                throw new COMException(cFault.GetType().FullName + Message);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + Message);
+            }            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return com.BuscarFechaServidor();
+            }
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                throw new COMException(ce.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException te)
+            {
+                throw new COMException(te.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                throw new COMException(ce.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException te)
+            {
+                throw new COMException(te.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] localIn = (object[])pArrPrograma;
+
+                object[] localOut;
+
+                com.BuscarPathProgramaArreglo(localIn, pStParams, pStTipUsua, pStCodUsua, out localOut);
+                pDataOUT = localOut;
+
+
+            }            
+            catch (FaultException foo)
+            {
+                throw new COMException(foo.Message);
+            }            
+            catch (CommunicationException cFault)
+            {
+                throw new COMException(cFault.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + "  " + Message);
+            }            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            
+            try
+            {
+                object[] localIn = (object[])pDataIN;
+
+                int pIntRMT = com.GenerarRMT(localIn);
+                return pIntRMT;
+            }            
+            catch (FaultException foo)
+            {
+                throw new COMException(foo.Message);
+            }            
+            catch (CommunicationException cFault)
+            {
+                throw new COMException(cFault.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException teFault)
+            {
+                throw new COMException(teFault.GetType().FullName + "  " + Message);
+            }            
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] localIn;
+                localIn = (object[])pDataIN;
+
+                com.AsignaEmpresa(localIn);
+            }
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                throw new COMException(ce.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException te)
+            {
+                throw new COMException(te.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] localIn;
+                localIn = (object[])pDataIN;
+
+                object[] localOut;
+                int val = com.EjecutarSQL(localIn, out localOut, out pStError);
+                pDataOUT = localOut;
+                return val;
+            }
+            catch (FaultException fe)
+            {
+                throw new COMException(fe.Message);
+            }
+            catch (CommunicationException ce)
+            {
+                InicializaServer();
+                object[] localIn;
+                localIn = (object[])pDataIN;
+
+                object[] localOut;
+                int val = com.EjecutarSQL(localIn, out localOut, out pStError);
+                pDataOUT = localOut;
+                return val;                
+            }
+            catch (TimeoutException te)
+            {
+                InicializaServer();
+                object[] localIn;
+                localIn = (object[])pDataIN;
+
+                object[] localOut;
+                int val = com.EjecutarSQL(localIn, out localOut, out pStError);
+                pDataOUT = localOut;
+                return val;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+
+        }
+        #endregion
+
+        #region IKNmMauseSecurity Members
+
+
+        /// <summary>
+        /// The two values are kept because InicializaServer needs them to rebuild the channel.
+        /// Until this method runs, com is null and every call fails.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+
+            com = new ServiceWrapper<ServiceReference.IKNmMauseWCF>(valueA, valueB).Channel;
+
+        }
+        #endregion
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                // Calling Close on a faulted WCF channel throws, so a faulted channel is aborted
+                // instead.
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+                else                
+                    ((IClientChannel)com).Close();
+            }
+        }
+
+        #endregion
+
+        #region Miembros
+
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+           
+        }
+
+        #endregion
+    }
+}
