@@ -54,8 +54,8 @@ namespace KNmMauseBD
         #region Members of Midas.IAppServer
 
         /// <summary>
-        /// Forwards the update. A communication failure or a timeout causes one reconnect, a new
-        /// login and a single retry.
+        /// Forwards the update. A communication failure causes one reconnect, a new login and a
+        /// single retry; a timeout is raised, as the service may have applied the delta already.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -86,12 +86,7 @@ namespace KNmMauseBD
             }
             catch (TimeoutException te)
             {
-                InicializaServer();
-                val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (val == null)
-                    return DBNull.Value;
-
-                return val;
+                throw new COMException(te.GetType().FullName + Message);
             }            
             catch (Exception e)
             {
@@ -328,9 +323,7 @@ namespace KNmMauseBD
             }
             catch (TimeoutException teFault)
             {
-                p_data_out = 0;
-                p_txtError = teFault.Message;
-                return 0;
+                throw new COMException(teFault.Message);
             }
             catch (Exception e)
             {
@@ -543,14 +536,7 @@ namespace KNmMauseBD
             }
             catch (TimeoutException te)
             {
-                InicializaServer();
-                object[] localIn;
-                localIn = (object[])pDataIN;
-
-                object[] localOut;
-                int val = com.EjecutarSQL(localIn, out localOut, out pStError);
-                pDataOUT = localOut;
-                return val;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -572,6 +558,8 @@ namespace KNmMauseBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKNmMauseWCF>(valueA, valueB).Channel;
 
         }

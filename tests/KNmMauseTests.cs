@@ -2,7 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using AppServer;
 using KNmMauseBD;
 using Xunit;
@@ -54,6 +58,18 @@ public class KNmMauseTests : IDisposable
         Assert.Equal(0, errorCount);
     }
 
+    // Gives the channel a 300 ms timeout and holds the service's console for a second, so the call times out.
+    private static COMException TimesOut(KNmMause server, Action call)
+    {
+        ((IContextChannel)typeof(KNmMause).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+        ManualResetEvent held = new ManualResetEvent(false);
+        Task stall = Task.Run(() => { lock (Console.Out) { held.Set(); Thread.Sleep(1000); } });
+        held.WaitOne();
+        COMException e = Assert.Throws<COMException>(call);
+        stall.Wait();
+        return e;
+    }
+
     [Fact]
     public void ConnectAndLogin()
     {
@@ -69,6 +85,11 @@ public class KNmMauseTests : IDisposable
         {
             Assert.NotEqual(0, login);
             Assert.Contains("Login refused", error);
+        }
+        using (KNmMause server = new KNmMause())
+        {
+            server.Set_Appserver("localhost", port.ToString());
+            TimesOut(server, () => server.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
         }
     }
 
@@ -100,6 +121,8 @@ public class KNmMauseTests : IDisposable
             object parameters = 7, ownerData = null;
             server.AS_Execute("Write", "DELETE", ref parameters, ref ownerData);
             Assert.Contains("AS_Execute(\"Write\", \"DELETE\", 7", serviceLog.ToString());
+            int errorCount;
+            Assert.Contains("El tiempo de inactividad", TimesOut(server, () => server.AS_ApplyUpdates("Write", new object[] { 2 }, 0, out errorCount, ref ownerData)).Message);
         }
     }
 
@@ -122,6 +145,7 @@ public class KNmMauseTests : IDisposable
             server.AsignaEmpresa(new object[] { "01" });
             Assert.Contains("ActualizarSalidas(\"NM001\")", serviceLog.ToString());
             Assert.Contains("AsignaEmpresa([\"01\"])", serviceLog.ToString());
+            TimesOut(server, () => server.EjecutarSQL(new object[] { "UPDATE t SET n = n + 1" }, out dataOut, out error));
         }
     }
 
