@@ -8,7 +8,7 @@ namespace KNmMauseBD
     [Guid("B390E516-80D2-4EAD-8602-917A32B11FE9")]	
     public interface IKNmMause
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -20,8 +20,8 @@ namespace KNmMauseBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// The user-facing text used when a communication failure or timeout ends the session and
@@ -42,7 +42,7 @@ namespace KNmMauseBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -553,14 +553,14 @@ namespace KNmMauseBD
         /// The two values are kept because InicializaServer needs them to rebuild the channel.
         /// Until this method runs, com is null and every call fails.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKNmMauseWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmMauseWCF>(host, port).Channel;
 
         }
         #endregion

@@ -8,15 +8,14 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel of T to the application server whose address values are the host
-    /// name (valueA) and the TCP port (valueB): net.tcp://{valueA}:{valueB}/KNmMauseWCF.
+    /// Opens a session channel of T to the application server at net.tcp://{host}:{port}/KNmMauseWCF.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmMauseWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmMauseWCF"));
             KnownTypesBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
