@@ -352,9 +352,9 @@ namespace KNmMauseBD
                 pDataOUT = localOut;
                 return val;
             }            
-            catch (FaultException foo)
+            catch (FaultException fe)
             {
-                throw new COMException(foo.Message);
+                throw new COMException(fe.Message);
             }            
             catch (CommunicationException cFault)
             {
@@ -432,9 +432,9 @@ namespace KNmMauseBD
 
 
             }            
-            catch (FaultException foo)
+            catch (FaultException fe)
             {
-                throw new COMException(foo.Message);
+                throw new COMException(fe.Message);
             }            
             catch (CommunicationException cFault)
             {
@@ -460,9 +460,9 @@ namespace KNmMauseBD
                 int pIntRMT = com.GenerarRMT(localIn);
                 return pIntRMT;
             }            
-            catch (FaultException foo)
+            catch (FaultException fe)
             {
-                throw new COMException(foo.Message);
+                throw new COMException(fe.Message);
             }            
             catch (CommunicationException cFault)
             {
