@@ -14,7 +14,7 @@ namespace KNmMauseBD
     [Guid("6F1834C3-5998-46EA-8ADA-D3878E79B7A0")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
     [ProgId("KNmMauseBD.KNmMause")]
-    public class KNmMause : KNmMauseBD.IKNmMause, Midas.IAppServer, IDisposable
+    public class KNmMause : IKNmMause, Midas.IAppServer, IDisposable
     {
         private ServiceReference.IKNmMauseWCF com;
         private object g_data_in;
@@ -45,7 +45,7 @@ namespace KNmMauseBD
             Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
-                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+                throw new COMException(g_Txterror);
             }
         }
 
@@ -104,7 +104,7 @@ namespace KNmMauseBD
             if (Params is DBNull) Params = "";
 
             object[] Params_local;
-            if ( (Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 Params_local = (object[])Params;
             }
@@ -301,11 +301,9 @@ namespace KNmMauseBD
                 // The input is stored before the call so that InicializaServer can log in again
                 // with the same data after a reconnect.
                 g_data_in = p_data_in;
-                object[] localIn = (object[])p_data_in;
-
                 object[] localOut;
 
-                int val = com.ProgramLogin(localIn, out localOut, out p_txtError);
+                int val = com.ProgramLogin((object[])p_data_in, out localOut, out p_txtError);
                 p_data_out = localOut;
 
                 return val;
@@ -316,10 +314,7 @@ namespace KNmMauseBD
             }
             catch (CommunicationException ce)
             {
-                if (((IClientChannel)com).State != CommunicationState.Opened)
-                    throw new COMException(ce.Message);
-                else
-                    throw new COMException(ce.Message);
+                throw new COMException(ce.Message);
             }
             catch (TimeoutException teFault)
             {
@@ -423,11 +418,9 @@ namespace KNmMauseBD
         {
             try
             {
-                object[] localIn = (object[])pArrPrograma;
-
                 object[] localOut;
 
-                com.BuscarPathProgramaArreglo(localIn, pStParams, pStTipUsua, pStCodUsua, out localOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out localOut);
                 pDataOUT = localOut;
 
 
@@ -455,10 +448,7 @@ namespace KNmMauseBD
             
             try
             {
-                object[] localIn = (object[])pDataIN;
-
-                int pIntRMT = com.GenerarRMT(localIn);
-                return pIntRMT;
+                return com.GenerarRMT((object[])pDataIN);
             }            
             catch (FaultException fe)
             {
@@ -483,10 +473,7 @@ namespace KNmMauseBD
         {
             try
             {
-                object[] localIn;
-                localIn = (object[])pDataIN;
-
-                com.AsignaEmpresa(localIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -511,11 +498,8 @@ namespace KNmMauseBD
         {
             try
             {
-                object[] localIn;
-                localIn = (object[])pDataIN;
-
                 object[] localOut;
-                int val = com.EjecutarSQL(localIn, out localOut, out pStError);
+                int val = com.EjecutarSQL((object[])pDataIN, out localOut, out pStError);
                 pDataOUT = localOut;
                 return val;
             }
@@ -526,11 +510,8 @@ namespace KNmMauseBD
             catch (CommunicationException ce)
             {
                 InicializaServer();
-                object[] localIn;
-                localIn = (object[])pDataIN;
-
                 object[] localOut;
-                int val = com.EjecutarSQL(localIn, out localOut, out pStError);
+                int val = com.EjecutarSQL((object[])pDataIN, out localOut, out pStError);
                 pDataOUT = localOut;
                 return val;                
             }
